@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Thi_B2_Service;
+using Xunit;
+
+// One class: the service's paths fall to the current folder, which every test sets to a fresh one.
+public class Service1Tests : IDisposable
+{
+    readonly string thuMuc = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+    readonly Service1 sv = new Service1();
+
+    public Service1Tests()
+    {
+        Directory.CreateDirectory(thuMuc);
+        Directory.SetCurrentDirectory(thuMuc);
+        File.WriteAllText(NameNode.TenFileBoDeThi, Bank(450));
+    }
+
+    public void Dispose()
+    {
+        Directory.SetCurrentDirectory(Path.GetTempPath());
+        Directory.Delete(thuMuc, true);
+    }
+
+    static string CauHoi(int i) => $"<CAU_HOI ID=\"{i}\" STT=\"{i + 1000}\"><DAP_AN ID=\"1\" Dung=\"True\" />"
+        + "<DAP_AN ID=\"2\" Dung=\"False\" /><DAP_AN ID=\"3\" Dung=\"True\" /></CAU_HOI>";
+
+    static string Bank(int n) => "<BO_DE_THI>" + string.Concat(Enumerable.Range(1, n).Select(CauHoi)) + "</BO_DE_THI>";
+
+    static XmlElement Nut(string xml)
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.LoadXml(xml);
+        return doc.DocumentElement;
+    }
+
+    static List<string> IDs(XmlNode goc, string xpath) =>
+        goc.SelectNodes(xpath).Cast<XmlElement>().Select(e => e.GetAttribute("ID")).ToList();
+
+    [Fact]
+    public void Load_De_Thi_draws_30_distinct_bank_questions_and_saves_them()
+    {
+        XmlElement deThi = Nut(sv.Load_De_Thi());
+        List<string> ids = IDs(deThi, "CAU_HOI");
+        Assert.Equal(30, ids.Distinct().Count());
+        foreach (XmlElement e in deThi.ChildNodes)
+            Assert.Equal(CauHoi(int.Parse(e.GetAttribute("ID"))), e.OuterXml);
+        Assert.Equal(deThi.OuterXml, Nut(File.ReadAllText(NameNode.TenFileDeThi)).OuterXml);
+    }
+
+    [Fact]
+    public void GetXMLAsString_reads_files_inside_the_folder_only()
+    {
+        Assert.Equal(Bank(450), sv.GetXMLAsString(NameNode.TenFileBoDeThi));
+        Assert.Throws<ArgumentException>(() => sv.GetXMLAsString("../x.xml"));
+    }
+
+    [Fact]
+    public void Noi_dung_cau_hoi_gives_the_STT_of_a_drawn_question()
+    {
+        sv.Tao_De_Thi_Ngau_Nhien();
+        int id = int.Parse(IDs(Nut(File.ReadAllText(NameNode.TenFileDeThi)), "CAU_HOI")[0]);
+        Assert.Equal((id + 1000).ToString(), sv.Noi_dung_cau_hoi(id));
+    }
+
+    [Fact]
+    public void Ghi_Nhan_So_Lan_Sai_saves_the_bank_sent_in()
+    {
+        string boDe = Bank(3).Replace("<CAU_HOI ID=\"2\"", "<CAU_HOI So_Lan_Sai=\"4\" ID=\"2\"");
+        sv.Ghi_Nhan_So_Lan_Sai(boDe);
+        Assert.Equal(boDe, Nut(File.ReadAllText(NameNode.TenFileBoDeThi)).OuterXml);
+    }
+}
