@@ -44,7 +44,7 @@ namespace Thi_B2_Service
         {
             Xu_ly_luu_tru Xl = new Xu_ly_luu_tru();
             XmlElement goc = Xl.Doc_goc(stringxml(NameNode.TenFileBoDeThi));
-            return ((XmlElement)goc.FirstChild).ToString() ;
+            return ((XmlElement)goc.FirstChild).OuterXml;
         }
         public string Noi_dung_cau_hoi(int STTCauHoi)
         {
@@ -56,6 +56,16 @@ namespace Thi_B2_Service
         public bool Kiem_Tra_Tra_Loi_Dung(XmlElement Nut_Cau_Hoi, List<XmlElement> Dap_An)
         {
             bool Kiem_Tra = true;
+            List<string> Dung = new List<string>();
+            foreach (XmlElement _Nut in Lst_Dap_An_Cau_Hoi(Nut_Cau_Hoi))
+            {
+                if (_Nut.GetAttribute("Dung") == "True") Dung.Add(_Nut.GetAttribute("ID"));
+            }
+            foreach (XmlElement _Nut in Dap_An)
+            {
+                if (!Dung.Remove(_Nut.GetAttribute("ID"))) Kiem_Tra = false;
+            }
+            if (Dung.Count > 0) Kiem_Tra = false;
             return Kiem_Tra;
         }
 
@@ -118,15 +128,29 @@ namespace Thi_B2_Service
             goc = Xl.Doc_goc(stringxml(NameNode.TenFileBoDeThi));
             List<XmlElement> Lst = new List<XmlElement>();
             Lst = Xl.Doc_Danh_sach_Nut(NameNode.CauHoi, goc, "");
+            foreach (XmlElement _Nut in Lst)
+            {
+                if (_Nut.GetAttribute("ID") != Nut_Cau_Hoi.GetAttribute("ID")) continue;
+                int So_Lan_Sai;
+                int.TryParse(_Nut.GetAttribute("So_Lan_Sai"), out So_Lan_Sai);
+                _Nut.SetAttribute("So_Lan_Sai", (So_Lan_Sai + 1).ToString());
+            }
+            Xl.Ghi_goc(stringxml(NameNode.TenFileBoDeThi), goc);
         }
         public List<XmlElement> Lst_Dap_An_Cau_Hoi(XmlElement Nut_Cau_Hoi)
         {
+            Xu_ly_luu_tru Xl = new Xu_ly_luu_tru();
             List<XmlElement> Lst = new List<XmlElement>();
+            Lst = Xl.Doc_Danh_sach_Nut(NameNode.DapAn, Nut_Cau_Hoi, "");
             return Lst;
         }
         public void Tao_Hinh_Nut_De_Thi()
         {
-           
+            Xu_ly_luu_tru Xl = new Xu_ly_luu_tru();
+            System.Xml.XmlElement goc;
+            goc = Xl.Doc_goc(stringxml(NameNode.TenFileDeThi));
+            Xl.Tich_hop(Xl.Doc_Danh_sach_Nut(NameNode.CauHoi, goc, ""));
+            Xl.Ghi_goc(stringxml(NameNode.TenFileDeThi), goc);
         }
     }
 }

@@ -73,4 +73,50 @@ public class Service1Tests : IDisposable
         sv.Ghi_Nhan_So_Lan_Sai(boDe);
         Assert.Equal(boDe, Nut(File.ReadAllText(NameNode.TenFileBoDeThi)).OuterXml);
     }
+
+    [Fact]
+    public void FirstNode_gives_the_first_question_with_its_answers()
+    {
+        Assert.Equal(CauHoi(1), sv.FirstNode());
+    }
+
+    [Fact]
+    public void Lst_Dap_An_Cau_Hoi_gives_the_question_answers()
+    {
+        Assert.Equal(new[] { "1", "2", "3" }, sv.Lst_Dap_An_Cau_Hoi(Nut(CauHoi(7))).Select(e => e.GetAttribute("ID")));
+    }
+
+    [Fact]
+    public void Kiem_Tra_Tra_Loi_Dung_wants_exactly_the_right_answers()
+    {
+        XmlElement cauHoi = Nut(CauHoi(7));
+        Func<string, bool> chon = ids => sv.Kiem_Tra_Tra_Loi_Dung(cauHoi,
+            cauHoi.ChildNodes.Cast<XmlElement>().Where(e => ids.Contains(e.GetAttribute("ID"))).ToList());
+        Assert.True(chon("13"));
+        Assert.False(chon("1"));
+        Assert.False(chon("123"));
+    }
+
+    [Fact]
+    public void Ghi_Nhan_So_Lan_Tra_Loi_Sai_counts_in_the_saved_bank()
+    {
+        sv.Ghi_Nhan_So_Lan_Tra_Loi_Sai(Nut(CauHoi(7)));
+        sv.Ghi_Nhan_So_Lan_Tra_Loi_Sai(Nut(CauHoi(7)));
+        XmlElement boDe = Nut(File.ReadAllText(NameNode.TenFileBoDeThi));
+        Assert.Equal(new[] { "7" }, IDs(boDe, "CAU_HOI[@So_Lan_Sai]"));
+        Assert.Equal("2", ((XmlElement)boDe.SelectSingleNode("CAU_HOI[@ID=7]")).GetAttribute("So_Lan_Sai"));
+    }
+
+    [Fact]
+    public void Tao_Hinh_Nut_De_Thi_puts_pictures_into_the_exam()
+    {
+        sv.Tao_De_Thi_Ngau_Nhien();
+        List<string> ids = IDs(Nut(File.ReadAllText(NameNode.TenFileDeThi)), "CAU_HOI");
+        byte[] hinh = { 137, 80, 78, 71, 1, 2, 3 };
+        File.WriteAllBytes("\\Media\\" + ids[0] + ".png", hinh);
+        sv.Tao_Hinh_Nut_De_Thi();
+        XmlNodeList cauHoi = Nut(File.ReadAllText(NameNode.TenFileDeThi)).ChildNodes;
+        Assert.Equal(Convert.ToBase64String(hinh), ((XmlElement)cauHoi[0]).GetAttribute("Hinh"));
+        Assert.False(((XmlElement)cauHoi[1]).HasAttribute("Hinh"));
+    }
 }
