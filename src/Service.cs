@@ -49,7 +49,7 @@ namespace Thi_B2_Service
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                return _Goc;
+                throw;
             }
             return _Goc;
         }
@@ -63,6 +63,7 @@ namespace Thi_B2_Service
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                throw;
             }
 
          }

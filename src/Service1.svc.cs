@@ -10,13 +10,14 @@ namespace Thi_B2_Service
 {
     public class Service1 : IService1
     {
+        static readonly object Khoa_De_Thi = new object();
         public void Ghi_Nhan_So_Lan_Sai(string xmlBoDe)
         {
             Xu_ly_luu_tru Xl = new Xu_ly_luu_tru();
             System.Xml.XmlDocument _XmlDoc = new XmlDocument();
             _XmlDoc.XmlResolver = null;
             _XmlDoc.LoadXml(xmlBoDe);
-            XmlElement goc = (XmlElement)_XmlDoc.FirstChild;
+            XmlElement goc = _XmlDoc.DocumentElement;
             Xl.Ghi_goc(stringxml(NameNode.TenFileBoDeThi), goc);
         }
         public string GetXMLAsString(string fileName)
@@ -37,8 +38,11 @@ namespace Thi_B2_Service
         }
         public string Load_De_Thi()
         {
-            Tao_De_Thi_Ngau_Nhien();
-            return GetXMLAsString(NameNode.TenFileDeThi);
+            lock (Khoa_De_Thi)
+            {
+                Tao_De_Thi_Ngau_Nhien();
+                return GetXMLAsString(NameNode.TenFileDeThi);
+            }
         }
         public string FirstNode()
         {
@@ -90,10 +94,10 @@ namespace Thi_B2_Service
             for (int i = 1; i < 31; i++)
             {
                 Random rd = new Random();
-                int n = rd.Next(1, 450);
+                int n = rd.Next(1, 451);
                 while (KiemTraTonTai(Lst, n))
                 {
-                    n = rd.Next(1, 450);
+                    n = rd.Next(1, 451);
                 }
                 Lst.Add(n);
                 XmlElement xmlelmnt = (XmlElement)goc.SelectSingleNode("//CAU_HOI[@ID = " + n.ToString() + "]");
@@ -101,7 +105,7 @@ namespace Thi_B2_Service
                 De_thi.AppendChild(importNode);
             }
             Xml_doc_de_thi.AppendChild(De_thi);
-            Xml_doc_de_thi.Save(stringxml(NameNode.TenFileDeThi));
+            lock (Khoa_De_Thi) Xml_doc_de_thi.Save(stringxml(NameNode.TenFileDeThi));
         }
       
         private static bool NamTrongThuMucUngDung(string duongDan)

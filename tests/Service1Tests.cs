@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml;
 using Thi_B2_Service;
 using Xunit;
@@ -49,6 +50,8 @@ public class Service1Tests : IDisposable
         foreach (XmlElement e in deThi.ChildNodes)
             Assert.Equal(CauHoi(int.Parse(e.GetAttribute("ID"))), e.OuterXml);
         Assert.Equal(deThi.OuterXml, Nut(File.ReadAllText(NameNode.TenFileDeThi)).OuterXml);
+        Parallel.For(0, 40, i => Assert.Equal(30, IDs(Nut(sv.Load_De_Thi()), "CAU_HOI").Distinct().Count()));
+        Assert.Contains("450", Enumerable.Range(0, 300).SelectMany(i => IDs(Nut(sv.Load_De_Thi()), "CAU_HOI")));
     }
 
     [Fact]
@@ -72,6 +75,11 @@ public class Service1Tests : IDisposable
         string boDe = Bank(3).Replace("<CAU_HOI ID=\"2\"", "<CAU_HOI So_Lan_Sai=\"4\" ID=\"2\"");
         sv.Ghi_Nhan_So_Lan_Sai(boDe);
         Assert.Equal(boDe, Nut(File.ReadAllText(NameNode.TenFileBoDeThi)).OuterXml);
+        sv.Ghi_Nhan_So_Lan_Sai("<?xml version=\"1.0\"?><!-- B2 -->" + Bank(2));
+        Assert.Equal(Bank(2), Nut(File.ReadAllText(NameNode.TenFileBoDeThi)).OuterXml);
+        File.Delete(NameNode.TenFileBoDeThi);
+        Directory.CreateDirectory(NameNode.TenFileBoDeThi);
+        Assert.Throws<UnauthorizedAccessException>(() => sv.Ghi_Nhan_So_Lan_Sai(boDe));
     }
 
     [Fact]
