@@ -32,8 +32,7 @@ namespace Thi_B2_Service
             StringWriter strWriter = new System.IO.StringWriter();
             XmlTextWriter tw = new XmlTextWriter(strWriter);
             xmlEle.OwnerDocument.WriteTo(tw);
-            string strXML = strWriter.ToString();
-            return strXML;
+            return strWriter.ToString();
 
         }
         public string Load_De_Thi()
@@ -122,16 +121,14 @@ namespace Thi_B2_Service
 
         public string stringxml(string XmlFileName)
         {
-            string _Result = System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath + XmlFileName;
-            return _Result;
+            return System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath + XmlFileName;
         }
         public void Ghi_Nhan_So_Lan_Tra_Loi_Sai(XmlElement Nut_Cau_Hoi)
         {
             Xu_ly_luu_tru Xl = new Xu_ly_luu_tru();
             System.Xml.XmlElement goc;
             goc = Xl.Doc_goc(stringxml(NameNode.TenFileBoDeThi));
-            List<XmlElement> Lst = new List<XmlElement>();
-            Lst = Xl.Doc_Danh_sach_Nut(NameNode.CauHoi, goc, "");
+            List<XmlElement> Lst = Xl.Doc_Danh_sach_Nut(NameNode.CauHoi, goc, "");
             foreach (XmlElement _Nut in Lst)
             {
                 if (_Nut.GetAttribute("ID") != Nut_Cau_Hoi.GetAttribute("ID")) continue;
@@ -144,9 +141,7 @@ namespace Thi_B2_Service
         public List<XmlElement> Lst_Dap_An_Cau_Hoi(XmlElement Nut_Cau_Hoi)
         {
             Xu_ly_luu_tru Xl = new Xu_ly_luu_tru();
-            List<XmlElement> Lst = new List<XmlElement>();
-            Lst = Xl.Doc_Danh_sach_Nut(NameNode.DapAn, Nut_Cau_Hoi, "");
-            return Lst;
+            return Xl.Doc_Danh_sach_Nut(NameNode.DapAn, Nut_Cau_Hoi, "");
         }
         public void Tao_Hinh_Nut_De_Thi()
         {
