@@ -53,7 +53,7 @@ namespace Thi_B2_Service
         {
             Xu_ly_luu_tru Xl = new Xu_ly_luu_tru();
             XmlElement goc = Xl.Doc_goc(stringxml(NameNode.TenFileDeThi));
-            return goc.SelectSingleNode("//CAU_HOI[@ID = " + STTCauHoi.ToString() + "]").Attributes["STT"].Value;
+            return goc.SelectSingleNode("//" + NameNode.CauHoi + "[@ID = " + STTCauHoi.ToString() + "]").Attributes["STT"].Value;
         }
 
         public bool Kiem_Tra_Tra_Loi_Dung(XmlElement Nut_Cau_Hoi, List<XmlElement> Dap_An)
@@ -99,8 +99,8 @@ namespace Thi_B2_Service
                     n = rd.Next(1, 451);
                 }
                 Lst.Add(n);
-                XmlElement xmlelmnt = (XmlElement)goc.SelectSingleNode("//CAU_HOI[@ID = " + n.ToString() + "]");
-                XmlNode importNode = Xml_doc_de_thi.ImportNode(xmlelmnt, true);
+                XmlNode Cau_hoi = goc.SelectSingleNode("//" + NameNode.CauHoi + "[@ID = " + n.ToString() + "]");
+                XmlNode importNode = Xml_doc_de_thi.ImportNode(Cau_hoi, true);
                 De_thi.AppendChild(importNode);
             }
             Xml_doc_de_thi.AppendChild(De_thi);
